@@ -2,7 +2,7 @@ namespace VelroLor.Edm.ViewModel
 {
     using GalaSoft.MvvmLight;
     using GalaSoft.MvvmLight.Ioc;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using VelroLor.Edm.Model.Config;
     using VelroLor.Edm.Service;
     using VelroLor.Edm.Service.Mock;

@@ -21,7 +21,7 @@ using VelroLor.Edm.Message;
 using VelroLor.Edm.Model.Config;
 using VelroLor.Edm.Properties;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace VelroLor.Edm.Service.Real
 {

@@ -6,7 +6,6 @@ using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using VelroLor.Edm.ViewModel.Common;
 using VelroLor.Edm.ViewModel.Dialogs;
-using VelroLor.Edm.ViewModel.Dialogs.About;
 
 namespace VelroLor.Edm.Service.Real
 {

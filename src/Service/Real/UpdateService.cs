@@ -3,7 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using VelroLor.Edm.Constants;
 using VelroLor.Edm.Message;
 using VelroLor.Edm.Model.Config;

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using VelroLor.Edm.Message;
 using VelroLor.Edm.Model.Common;
 using VelroLor.Edm.Model.Config;

@@ -5,7 +5,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using VelroLor.Edm.Message;
 using VelroLor.Edm.Model.Config;
-using VelroLor.Edm.Model.Database;
 using VelroLor.Edm.ViewModel.Common;
 
 

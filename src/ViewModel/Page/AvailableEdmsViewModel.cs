@@ -6,7 +6,7 @@ namespace VelroLor.Edm.ViewModel.Page
     using GalaSoft.MvvmLight;
     using GalaSoft.MvvmLight.Command;
     using GalaSoft.MvvmLight.Messaging;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using VelroLor.Edm.Message;
     using VelroLor.Edm.Model.Config;
     using VelroLor.Edm.Service;

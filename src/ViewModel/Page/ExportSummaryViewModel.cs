@@ -1,13 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using VelroLor.DataManager.Lib;
 using VelroLor.DataManager.Lib.Message;
 using VelroLor.Edm.Constants;
 using VelroLor.Edm.Message;
 using VelroLor.Edm.Model.Config;
-using VelroLor.Edm.Model.Database;
 using VelroLor.Edm.Properties;
 using VelroLor.Edm.Service;
 using VelroLor.Edm.ViewModel.Common;

@@ -3,7 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using VelroLor.Edm.Constants;
 using VelroLor.Edm.Model.Config;
 using VelroLor.Edm.Properties;

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace VelroLor.Edm.Service
+{
+    public interface IUpdateService
+    {
+        Task<bool> UpdateAvailable();
+        Task PerformUpdate();
+    }
+}
