@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading.Tasks;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
@@ -39,6 +40,36 @@ namespace VelroLor.Edm.Tests.Support
         }
 
         public ApplicationDataModel AppData => ServiceLocator.Current.GetInstance<ApplicationDataModel>();
+
+        /// <summary>
+        /// The checkout's root folder, found upwards from the test's output folder.
+        /// </summary>
+        public static readonly string RepoRoot = FindRepoRoot();
+
+        private static string FindRepoRoot()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "VelroLor.Edm.sln"))) dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        /// <summary>
+        /// Runs the start-up chain as the window's Loaded event does, until the pages have their models.
+        /// </summary>
+        public async Task Start()
+        {
+            Locator.Main.LoadedCommand.Execute(null);
+            await UiThread.WaitFor(() => Locator.ExportProcessing.Model != null);
+        }
+
+        /// <summary>
+        /// Waits until the mock has been asked to show the given number of messages.
+        /// </summary>
+        public async Task<MockUiNotificationService.ShownMessage> WaitForMessage(int count = 1)
+        {
+            await UiThread.WaitFor(() => Ui.Messages.Count >= count);
+            return Ui.Messages[count - 1];
+        }
 
         public void Dispose()
         {
