@@ -1,19 +1,25 @@
-using System.Windows;
-using System.Windows.Controls;
-using VelroLor.Edm.ViewModel;
 using MahApps.Metro.Controls;
+using VelroLor.Edm.ViewModel;
 
 namespace VelroLor.Edm
 {
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// The wizard's window. Loaded and Closing are handed to the main view model's commands; the
+    /// Closing args go along so the current page can refuse the close.
     /// </summary>
     public partial class MainWindow : MetroWindow {
         public MainWindow() {
             InitializeComponent();
 
-            // Shared view models are released as the window begins closing, before it disappears.
-            Closing += (s, e) => ViewModelLocator.Cleanup();
+            Loaded += (s, e) => Main.LoadedCommand.Execute(null);
+            Closing += (s, e) =>
+            {
+                Main.ClosingCommand.Execute(e);
+                // Shared view models are released as the window begins closing, unless a page refused it.
+                if (!e.Cancel) ViewModelLocator.Cleanup();
+            };
         }
+
+        private MainViewModel Main => (MainViewModel)DataContext;
     }
 }

@@ -60,7 +60,11 @@ namespace VelroLor.Edm.ViewModel.Page
 
                 Set(() => SelectedCurrency, ref _selectedCurrency, value);
 
-                Model.EdmExport.CurrencyModel = _selectedCurrency;
+                // Without a list there is no choice to take: the export keeps its currency model.
+                if (CurrencyList != null)
+                {
+                    Model.EdmExport.CurrencyModel = _selectedCurrency;
+                }
 
                 Messenger.Default.Send(new WizardMessages(WizardMessages.Actions.UpdateBackNext));
             }

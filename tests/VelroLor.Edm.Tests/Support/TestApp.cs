@@ -5,10 +5,12 @@ using System.Threading.Tasks;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
+using VelroLor.Edm.Message;
 using VelroLor.Edm.Model.Config;
 using VelroLor.Edm.Service;
 using VelroLor.Edm.Service.Mock;
 using VelroLor.Edm.ViewModel;
+using VelroLor.Edm.ViewModel.Common;
 
 namespace VelroLor.Edm.Tests.Support
 {
@@ -60,6 +62,46 @@ namespace VelroLor.Edm.Tests.Support
         {
             Locator.Main.LoadedCommand.Execute(null);
             await UiThread.WaitFor(() => Locator.ExportProcessing.Model != null);
+        }
+
+        /// <summary>
+        /// A copy of the cloud stand-in's sample organisation in the test's folder, and a login to it.
+        /// </summary>
+        public VelroLorAuthModel CloudLogin(VelroLorOrgModel organization = null)
+        {
+            var folder = Path.Combine(Folder, "org");
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(RepoRoot, "stubs", "CloudOrganization", "SampleOrg", "organization.xml"), Path.Combine(folder, "organization.xml"), true);
+            return new VelroLorAuthModel
+            {
+                OrganizationUrl = folder,
+                OrganizationApiKey = "sample-org-api-key",
+                OrganizationSecretKey = "sample-org-secret-key",
+                UserApiKey = "sample-user-api-key",
+                Organization = organization
+            };
+        }
+
+        /// <summary>
+        /// Begins behind the licence check: the login carries an organisation model of the test's own,
+        /// as a passed validation would leave it, and the wizard moves on as the page's Next would.
+        /// </summary>
+        public async Task PassCloudLogin(VelroLorOrgModel organization)
+        {
+            Locator.VelroLorAuthList.Model.Items[0] = CloudLogin(organization);
+            Locator.VelroLorAuthList.Model.SelectFirst();
+            Messenger.Default.Send(new WizardMessages(WizardMessages.Actions.Next));
+            await UiThread.WaitFor(() => Locator.Main.CurrentPage == Locator.SqlServerServerAuthList);
+        }
+
+        /// <summary>
+        /// Presses the wizard's Next and waits for the given page to be shown and done loading.
+        /// </summary>
+        public async Task Next(IWizardPage expected)
+        {
+            await UiThread.WaitFor(() => Locator.Main.NextPageCommand.CanExecute(null));
+            Locator.Main.NextPageCommand.Execute(null);
+            await UiThread.WaitFor(() => Locator.Main.CurrentPage == expected && !Ui.IsShowingProgress && Locator.Main.IsEnableBackNext);
         }
 
         /// <summary>

@@ -1,0 +1,88 @@
+using System.IO;
+using System.Threading.Tasks;
+using VelroLor.Edm.Model.Config;
+using VelroLor.Edm.Properties;
+using VelroLor.Edm.Service.Real;
+using VelroLor.Edm.Tests.Support;
+using Xunit;
+
+namespace VelroLor.Edm.Tests
+{
+    /// <summary>
+    /// Job 3: the SQL Server logins page against the SQL Server stand-in.
+    /// </summary>
+    public class SqlServerLoginTests
+    {
+        private static async Task ToSqlPage(TestApp app, SqlServerAuthModel login)
+        {
+            await app.Start();
+            await app.PassCloudLogin(new VelroLorOrgModel { IsBridgeEnabled = true, MaxColumns = 500, MaxRows = 1000 });
+            app.Locator.SqlServerServerAuthList.Model.Items[0] = login;
+            app.Locator.SqlServerServerAuthList.Model.SelectFirst();
+        }
+
+        [Fact]
+        public void ValidateSucceedsAgainstTheServer()
+        {
+            using (var sql = new SqlStandIn())
+            using (var app = new TestApp())
+            {
+                UiThread.Run(async () =>
+                {
+                    var login = sql.Login();
+                    await ToSqlPage(app, login);
+
+                    app.Locator.SqlServerServerAuthList.ValidateSelectedCommand.Execute(null);
+                    var shown = await app.WaitForMessage();
+
+                    Assert.Equal(string.Format(Resources.SuccessSqlLogin, login.ServerName), shown.Message);
+                });
+            }
+        }
+
+        [Fact]
+        public void AWrongPasswordShowsTheLoginError()
+        {
+            using (var sql = new SqlStandIn())
+            using (var app = new TestApp())
+            {
+                UiThread.Run(async () =>
+                {
+                    var login = sql.Login("wrong");
+                    await ToSqlPage(app, login);
+
+                    app.Locator.SqlServerServerAuthList.ValidateSelectedCommand.Execute(null);
+                    var shown = await app.WaitForMessage();
+
+                    Assert.Equal(Resources.TitleSqlLoginError, shown.Title);
+                    Assert.StartsWith(string.Format(Resources.ErrorSqlLogin, login.ServerName, ""), shown.Message);
+                    Assert.Contains("Login failed", shown.Message);
+                });
+            }
+        }
+
+        [Fact]
+        public void NextSavesTheAppConfigWithThePasswordEncrypted()
+        {
+            using (var sql = new SqlStandIn())
+            using (var app = new TestApp())
+            {
+                UiThread.Run(async () =>
+                {
+                    var login = sql.Login();
+                    await ToSqlPage(app, login);
+
+                    await app.Next(app.Locator.AvailableEdms);
+
+                    Assert.Same(login, app.AppData.ExportConfig.SqlServerAuthItem);
+                    var saved = File.ReadAllText(app.AppData.AppConfigFilename);
+                    Assert.Contains("SecurePassword", saved);
+                    Assert.DoesNotContain(SqlStandIn.Password, saved);
+                    var loaded = await new FileService().LoadAppConfig(app.AppData.AppConfigFilename);
+                    Assert.Equal(SqlStandIn.Password, loaded.SqlServerAuthItems.Items[0].Password);
+                    Assert.Equal(login.SqlServerConnectionString, loaded.SqlServerAuthItems.Items[0].SqlServerConnectionString);
+                });
+            }
+        }
+    }
+}
