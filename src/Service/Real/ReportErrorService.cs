@@ -34,7 +34,7 @@ namespace VelroLor.Edm.Service.Real
         {
             try
             {
-                const string destUrl = "https://support.example/components/ajaxproxy/fogbugz.cfc";
+                string destUrl = AppConstants.ReportUrl;
                 using (var client = new WebClient())
                 {
                     // Goes through the system proxy using the logged-on user's credentials.

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
+using VelroLor.Edm.Constants;
 using VelroLor.Edm.Message;
 using VelroLor.Edm.Model.Config;
 using VelroLor.Edm.Service;
@@ -24,6 +25,14 @@ namespace VelroLor.Edm.Tests.Support
         public readonly ViewModelLocator Locator;
         public readonly MockUiNotificationService Ui = new MockUiNotificationService();
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "VelroLorEdmTests", Guid.NewGuid().ToString("N"));
+
+        static TestApp()
+        {
+            // The user's files go to a folder of the tests' own, and the outside addresses to this machine.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "VelroLorEdmTests", "config"));
+            AppConstants.UpdateUrl = "http://127.0.0.1:9/manifest.txt";
+            AppConstants.ReportUrl = "http://127.0.0.1:9/report";
+        }
 
         public TestApp()
         {
