@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using VelroLor.Edm.Model.Config;
 using VelroLor.Edm.Properties;
 using VelroLor.Edm.Service.Real;
 using VelroLor.Edm.Tests.Support;
@@ -17,9 +18,9 @@ namespace VelroLor.Edm.Tests
         /// <summary>
         /// Through the wizard to the portfolios page of the named database.
         /// </summary>
-        internal static async Task ToPortfolioPage(TestApp app, SqlStandIn sql, string database)
+        internal static async Task ToPortfolioPage(TestApp app, SqlStandIn sql, string database, VelroLorOrgModel organization = null)
         {
-            await EdmDatabaseTests.ToEdmPage(app, sql);
+            await EdmDatabaseTests.ToEdmPage(app, sql, organization);
             app.Locator.AvailableEdms.SelectedEdm = app.Locator.AvailableEdms.EdmList.Single(db => db.EdmName == database);
             await app.Next(app.Locator.AvailablePortfolios);
         }

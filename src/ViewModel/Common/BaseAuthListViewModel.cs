@@ -102,15 +102,12 @@ namespace VelroLor.Edm.ViewModel.Common
         #region wizard page methods
 
         /// <summary>
-        /// Tests the login quietly; only a valid login is saved, and any failure re-enables Back
-        /// and Next, because the wizard is left on this page.
+        /// Tests the login quietly; only a valid login is saved, and a failed test or save re-enables
+        /// Back and Next, because the wizard is left on this page.
         /// </summary>
         public override async void OnNext()
         {
-            if (await ValidateSelected(false))
-            {
-                if (await SaveAppConfig()) base.OnNext();
-            }
+            if (await ValidateSelected(false) && await SaveAppConfig()) base.OnNext();
             else Messenger.Default.Send(new WizardMessages(WizardMessages.Actions.EnableBackNext));
         }
 

@@ -35,11 +35,12 @@ namespace VelroLor.Edm.ViewModel.Page
 
         /// <summary>
         /// async void because the wizard calls OnNext as a plain handler; the page advances only if
-        /// the save succeeds.
+        /// the save succeeds, and otherwise stays with Back and Next enabled again.
         /// </summary>
         public override async void OnNext()
         {
             if (await SaveExportConfig()) base.OnNext();
+            else Messenger.Default.Send(new WizardMessages(WizardMessages.Actions.EnableBackNext));
         }
 
         /// <summary>
