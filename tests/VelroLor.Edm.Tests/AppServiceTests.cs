@@ -83,7 +83,7 @@ namespace VelroLor.Edm.Tests
                 }
                 finally
                 {
-                    AppConstants.UpdateUrl = "http://127.0.0.1:9/manifest.txt";
+                    TestSetup.Init();
                 }
             }
         }
@@ -116,7 +116,7 @@ namespace VelroLor.Edm.Tests
                 }
                 finally
                 {
-                    AppConstants.ReportUrl = "http://127.0.0.1:9/report";
+                    TestSetup.Init();
                 }
             }
         }

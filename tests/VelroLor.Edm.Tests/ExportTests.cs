@@ -190,7 +190,7 @@ namespace VelroLor.Edm.Tests
                 }
                 finally
                 {
-                    AppConstants.ReportUrl = "http://127.0.0.1:9/report";
+                    TestSetup.Init();
                 }
             }
         }

@@ -26,14 +26,6 @@ namespace VelroLor.Edm.Tests.Support
         public readonly MockUiNotificationService Ui = new MockUiNotificationService();
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "VelroLorEdmTests", Guid.NewGuid().ToString("N"));
 
-        static TestApp()
-        {
-            // The user's files go to a folder of the tests' own, and the outside addresses to this machine.
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "VelroLorEdmTests", "config"));
-            AppConstants.UpdateUrl = "http://127.0.0.1:9/manifest.txt";
-            AppConstants.ReportUrl = "http://127.0.0.1:9/report";
-        }
-
         public TestApp()
         {
             Directory.CreateDirectory(Folder);
