@@ -31,6 +31,7 @@ namespace VelroLor.Edm.Tests
                 exportConfig.EdmExport.Currency = "USD";
                 FileXmlSerializer.Serialize(app.AppData.AppConfigFilename, appConfig);
                 FileXmlSerializer.Serialize(app.AppData.ExportConfigFilename, exportConfig);
+                Assert.DoesNotContain("user-key", File.ReadAllText(app.AppData.AppConfigFilename));
 
                 UiThread.Run(async () =>
                 {

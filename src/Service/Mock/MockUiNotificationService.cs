@@ -19,7 +19,6 @@ namespace VelroLor.Edm.Service.Mock
         public readonly List<ShownMessage> Messages = new List<ShownMessage>();
         public readonly List<string> Progress = new List<string>();
         public SkMessageDialogResult Result = SkMessageDialogResult.Affirmative;
-        public CancellationTokenSource Canceller { get; private set; }
         public bool IsShowingProgress { get; private set; }
         public bool IsClosed { get; private set; }
         public int AboutCount { get; private set; }
@@ -39,7 +38,6 @@ namespace VelroLor.Edm.Service.Mock
         public Task ShowProgress(string message, CancellationTokenSource canceller = null)
         {
             Progress.Add(message);
-            Canceller = canceller;
             IsShowingProgress = true;
             return Task.FromResult(true);
         }
