@@ -17,10 +17,7 @@ namespace VelroLor.Edm.Tests
         /// </summary>
         internal static async Task ToEdmPage(TestApp app, SqlStandIn sql, VelroLorOrgModel organization = null)
         {
-            await app.Start();
-            await app.PassCloudLogin(organization ?? new VelroLorOrgModel { IsBridgeEnabled = true, MaxColumns = 500, MaxRows = 1000 });
-            app.Locator.SqlServerServerAuthList.Model.Items[0] = sql.Login();
-            app.Locator.SqlServerServerAuthList.Model.SelectFirst();
+            await SqlServerLoginTests.ToSqlPage(app, sql.Login(), organization);
             await app.Next(app.Locator.AvailableEdms);
         }
 

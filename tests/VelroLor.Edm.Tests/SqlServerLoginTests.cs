@@ -13,10 +13,13 @@ namespace VelroLor.Edm.Tests
     /// </summary>
     public class SqlServerLoginTests
     {
-        private static async Task ToSqlPage(TestApp app, SqlServerAuthModel login)
+        /// <summary>
+        /// Through the wizard to the SQL Server logins page, with the given login selected.
+        /// </summary>
+        internal static async Task ToSqlPage(TestApp app, SqlServerAuthModel login, VelroLorOrgModel organization = null)
         {
             await app.Start();
-            await app.PassCloudLogin(new VelroLorOrgModel { IsBridgeEnabled = true, MaxColumns = 500, MaxRows = 1000 });
+            await app.PassCloudLogin(organization ?? new VelroLorOrgModel { IsBridgeEnabled = true, MaxColumns = 500, MaxRows = 1000 });
             app.Locator.SqlServerServerAuthList.Model.Items[0] = login;
             app.Locator.SqlServerServerAuthList.Model.SelectFirst();
         }
