@@ -1,4 +1,3 @@
-using System.IO;
 using VelroLor.Edm.Model.Config;
 using VelroLor.Edm.Properties;
 using VelroLor.Edm.Tests.Support;
@@ -11,19 +10,6 @@ namespace VelroLor.Edm.Tests
     /// </summary>
     public class CloudLoginTests
     {
-        private static readonly string SampleOrg = Path.Combine(TestApp.RepoRoot, "stubs", "CloudOrganization", "SampleOrg");
-
-        private static VelroLorAuthModel SampleLogin(string organizationApiKey = "sample-org-api-key")
-        {
-            return new VelroLorAuthModel
-            {
-                OrganizationUrl = SampleOrg,
-                OrganizationApiKey = organizationApiKey,
-                OrganizationSecretKey = "sample-org-secret-key",
-                UserApiKey = "sample-user-api-key"
-            };
-        }
-
         [Fact]
         public void ValidateWithTheSampleOrganisationIsRefusedByTheLicence()
         {
@@ -33,7 +19,7 @@ namespace VelroLor.Edm.Tests
                 {
                     await app.Start();
                     var page = app.Locator.VelroLorAuthList;
-                    page.Model.Items[0] = SampleLogin();
+                    page.Model.Items[0] = app.CloudLogin();
                     page.Model.SelectFirst();
 
                     page.ValidateSelectedCommand.Execute(null);
@@ -55,13 +41,15 @@ namespace VelroLor.Edm.Tests
                 {
                     await app.Start();
                     var page = app.Locator.VelroLorAuthList;
-                    page.Model.Items[0] = SampleLogin("wrong-key");
+                    var login = app.CloudLogin();
+                    login.OrganizationApiKey = "wrong-key";
+                    page.Model.Items[0] = login;
                     page.Model.SelectFirst();
 
                     page.ValidateSelectedCommand.Execute(null);
                     var shown = await app.WaitForMessage();
 
-                    Assert.StartsWith(string.Format(Resources.ErrorSkLoginFailed, SampleOrg, ""), shown.Message);
+                    Assert.StartsWith(string.Format(Resources.ErrorSkLoginFailed, login.OrganizationUrl, ""), shown.Message);
                     Assert.Contains("refused", shown.Message);
                 });
             }
@@ -76,7 +64,7 @@ namespace VelroLor.Edm.Tests
                 {
                     await app.Start();
                     var page = app.Locator.VelroLorAuthList;
-                    var login = SampleLogin();
+                    var login = app.CloudLogin();
                     login.OrganizationSecretKey = " ";
                     page.Model.Items[0] = login;
                     page.Model.SelectFirst();
