@@ -1,14 +1,16 @@
 // Stand-in for Microsoft SQL Server: translates SQL Server names into SQLite ones (outside literals and comments).
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace SqlServerStandIn;
 
 /// <summary>
 /// [Db].[dbo].[T](.[C]) and Db..T become the attached database Db (main for the current one), dbo.T becomes T,
 /// sys.databases and INFORMATION_SCHEMA.TABLES become subqueries over the data folder and sqlite_master,
-/// @parameters take the spelling of the bound parameter. Everything else is copied as written.
+/// @parameters take the spelling of the bound parameter, EXEC ('...') becomes the literal's SQL, translated the same way.
+/// Everything else is copied as written.
 /// </summary>
-sealed class Names(Session session)
+sealed partial class Names(Session session)
 {
     public static string Quote(string name) => "[" + name.Replace("]", "]]") + "]";
 
@@ -19,6 +21,9 @@ sealed class Names(Session session)
     static bool Eq(string a, string b) => a.Equals(b, StringComparison.OrdinalIgnoreCase);
     static bool IsWordStart(char c) => char.IsLetter(c) || c == '_' || c == '#';
     static bool IsWord(char c) => char.IsLetterOrDigit(c) || c == '_' || c == '#' || c == '$' || c == '@';
+
+    [GeneratedRegex(@"\Gexec(?:ute)?\s*\(\s*'((?:[^']|'')*)'\s*\)", RegexOptions.IgnoreCase)]
+    private static partial Regex ExecLiteral();
 
     public string Rewrite(string sql, List<string> parameters)
     {
@@ -47,6 +52,12 @@ sealed class Names(Session session)
                 string name = sql[i..j];
                 sb.Append(parameters.FirstOrDefault(p => Eq(p, name)) ?? name);
                 i = j;
+                continue;
+            }
+            else if (ExecLiteral().Match(sql, i) is { Success: true } exec)
+            {
+                sb.Append(Rewrite(exec.Groups[1].Value.Replace("''", "'"), parameters));
+                i += exec.Length;
                 continue;
             }
             else if (c == '[' || c == '"' || IsWordStart(c))

@@ -252,11 +252,12 @@ sealed partial class Session(Server server, TcpClient client)
         _attached.Clear();
     }
 
-    [GeneratedRegex(@"^\s*(use|create\s+database)\s+(\[(?:[^\]]|\]\])+\]|""[^""]+""|[\w$#@]+)\s*;?", RegexOptions.IgnoreCase)]
+    [GeneratedRegex(@"^(?:\s|--[^\n]*)*(use|create\s+database)\s+(\[(?:[^\]]|\]\])+\]|""[^""]+""|[\w$#@]+)\s*;?", RegexOptions.IgnoreCase)]
     private static partial Regex DatabaseStatement();
 
     /// <summary>
-    /// Runs a batch: leading USE / CREATE DATABASE statements switch / add a database file (SQLite has neither); the rest, its names translated,
+    /// Runs a batch: leading USE / CREATE DATABASE statements (after blanks and -- comments) switch / add a database file (SQLite has neither);
+    /// the rest, its names translated and EXEC ('...') replaced by the literal's SQL,
     /// runs in SQLite as written. Writes the result sets, then DONE (batch) or RETURNSTATUS + DONEPROC (RPC).
     /// </summary>
     void Execute(string sql, List<KeyValuePair<string, object>> parameters, bool rpc, Tokens t)

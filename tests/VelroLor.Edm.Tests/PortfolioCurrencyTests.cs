@@ -92,6 +92,31 @@ namespace VelroLor.Edm.Tests
             }
         }
 
+        [Fact]
+        public void CedeServerWithoutAirUserSettingGetsTheShippedCurrencyTable()
+        {
+            using (var app = new TestApp())
+            {
+                var folder = Path.Combine(app.Folder, "scripts");
+                Directory.CreateDirectory(folder);
+                File.WriteAllText(Path.Combine(folder, "LoneCEDE.sql"),
+                    "CREATE TABLE tDBVersion (version TEXT); INSERT INTO tDBVersion VALUES ('10.0');\n" +
+                    "CREATE TABLE tExposureSet (ExposureSetSID INTEGER PRIMARY KEY, ExposureSetName TEXT); INSERT INTO tExposureSet VALUES (1, 'Set');");
+                using (var sql = new SqlStandIn(folder))
+                {
+                    UiThread.Run(async () =>
+                    {
+                        await ToPortfolioPage(app, sql, "LoneCEDE");
+                        await ChoosePortfolios(app, "Set");
+                        var currency = app.Locator.ChooseCurrency;
+                        Assert.Equal(new[] { "USD" }, currency.CurrencyList.Select(c => c.CountryCurrencyName));
+                        Assert.Equal(Resources.CurrencyAvailableMessage, currency.CurrencyMessage);
+                        Assert.Empty(app.Ui.Messages);
+                    });
+                }
+            }
+        }
+
         /// <summary>
         /// A server unlike the sample: an EDM without portfolios, an EDM on a server without the
         /// currency table, and a CEDE whose rate set repeats a code.
