@@ -77,5 +77,29 @@ namespace VelroLor.Edm.Tests
                 });
             }
         }
+
+        [Fact]
+        public void AFailedReloadShowsTheErrorAndTakesAnEmptySelection()
+        {
+            using (var sql = new SqlStandIn())
+            using (var app = new TestApp())
+            {
+                UiThread.Run(async () =>
+                {
+                    await ToEdmPage(app, sql);
+                    var page = app.Locator.AvailableEdms;
+
+                    // the server is gone when the page is entered again
+                    sql.Dispose();
+                    page.OnShowNext();
+                    Assert.StartsWith(Resources.ErrorEdmListFail.Replace("{0}", ""), (await app.WaitForMessage()).Message);
+                    Assert.Null(page.EdmList);
+
+                    // the list view hands back its empty selection
+                    page.SelectedEdm = null;
+                    Assert.False(app.Locator.Main.NextPageCommand.CanExecute(null));
+                });
+            }
+        }
     }
 }

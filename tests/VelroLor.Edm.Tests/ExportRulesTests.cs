@@ -41,11 +41,16 @@ namespace VelroLor.Edm.Tests
         {
             var file = Path.Combine(Path.GetTempPath(), "VelroLorEdmTests", System.Guid.NewGuid().ToString("N") + ".xml");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, "<rows><row><Code>A</Code><Name>Alpha</Name></row><row><Code>B</Code><Name>Beta</Name></row></rows>");
+            File.WriteAllText(file, "<rows><row><Code>A</Code><Name>Alpha</Name></row><row><Code>B</Code><Name>Beta</Name></row><row><Code>O'B</Code><Name>Obe</Name></row></rows>");
             var translator = new EdmVersionTranslatorItemModel { OutputColumn = "Name", Path = file };
 
             Assert.Equal("Beta", translator.Translate(new Dictionary<string, string> { { "Code", "B" } }));
             Assert.Equal("Alpha", translator.Translate(new Dictionary<string, string> { { "Code", "Z" } }));
+            Assert.Equal("Obe", translator.Translate(new Dictionary<string, string> { { "Code", "O'B" } }));
+
+            // a translator of another column of the same file gets its own results
+            var codes = new EdmVersionTranslatorItemModel { OutputColumn = "Code", Path = file };
+            Assert.Equal("B", codes.Translate(new Dictionary<string, string> { { "Code", "B" } }));
 
             // the file is read once per path, by every translator that names it
             File.WriteAllText(file, "<rows><row><Code>B</Code><Name>Changed</Name></row></rows>");

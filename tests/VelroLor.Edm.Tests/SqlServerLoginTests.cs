@@ -75,6 +75,15 @@ namespace VelroLor.Edm.Tests
                     var login = sql.Login();
                     await ToSqlPage(app, login);
 
+                    // a save that fails leaves the wizard on the page with Back and Next enabled
+                    var file = app.AppData.AppConfigFilename;
+                    app.AppData.AppConfigFilename = app.Folder;
+                    app.Locator.Main.NextPageCommand.Execute(null);
+                    Assert.Equal(Resources.TitleErrorSavingFile, (await app.WaitForMessage()).Title);
+                    await UiThread.WaitFor(() => app.Locator.Main.IsEnableBackNext);
+                    Assert.Same(app.Locator.SqlServerServerAuthList, app.Locator.Main.CurrentPage);
+                    app.AppData.AppConfigFilename = file;
+
                     await app.Next(app.Locator.AvailableEdms);
 
                     Assert.Same(login, app.AppData.ExportConfig.SqlServerAuthItem);

@@ -28,7 +28,6 @@ namespace VelroLor.Edm.Tests
                     VelroLorAuthItem = appConfig.VelroLorAuthItems.Items[1],
                     SqlServerAuthItem = appConfig.SqlServerAuthItems.Items[1]
                 };
-                exportConfig.EdmExport.Currency = "USD";
                 FileXmlSerializer.Serialize(app.AppData.AppConfigFilename, appConfig);
                 FileXmlSerializer.Serialize(app.AppData.ExportConfigFilename, exportConfig);
                 Assert.DoesNotContain("user-key", File.ReadAllText(app.AppData.AppConfigFilename));

@@ -152,8 +152,8 @@ namespace VelroLor.Edm.Model.Config
         public string FullPathSqlReinsurance { get; private set; }
 
         /// <summary>
-        /// This stays null until ValidVersions is assigned, and a null value would make
-        /// FindConfigForVersion throw.
+        /// This stays null until ValidVersions is assigned, and FindConfigForVersion then finds
+        /// no pattern of that entry.
         /// </summary>
         public ObservableCollection<Regex> ValidVersionRegExes { get; private set; }
 
@@ -191,7 +191,7 @@ namespace VelroLor.Edm.Model.Config
             // A config with a null ModelType throws here, and an unanchored pattern such as 12
             // also matches the version 112.
             return (from c in EdmVersions.Where( config => config.ModelType.Equals( modelName ) ).ToList()
-                from regex in c.ValidVersionRegExes
+                from regex in c.ValidVersionRegExes ?? new ObservableCollection<Regex>()
                 where regex.IsMatch( version )
                 select c).FirstOrDefault();
         }

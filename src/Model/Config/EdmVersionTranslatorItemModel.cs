@@ -102,12 +102,12 @@ namespace VelroLor.Edm.Model.Config
         private static readonly Dictionary<string, TranslationCache> Cache = new Dictionary<string, TranslationCache>();
 
         /// <summary>
-        /// Keeps one parsed document and memoises results per filter string, so repeated input
-        /// combinations skip the XPath query.
+        /// Keeps one parsed document and memoises results per output column and filter string, so
+        /// repeated input combinations skip the XPath query.
         /// </summary>
         private class TranslationCache
         {
-            // Data caching, search key is a serialized key value pair.  Search value is translation result
+            // Data caching, search key is the output column and a serialized key value pair.  Search value is translation result
             // Any additional columns require reprocessing
             private readonly Dictionary<string, string> _cache;
             private readonly XmlDocument _doc;
@@ -123,15 +123,18 @@ namespace VelroLor.Edm.Model.Config
                 var properties = new List<string>();
                 // The key follows dictionary enumeration order, so the same values in a different
                 // key order produce two cache entries for the same lookup.
+                // A value holding an apostrophe is written as concat('O', "'", 'B'), so it stays one
+                // XPath string literal.
                 foreach( var key in inputs.Keys )
-                    properties.Add( string.Format( "{0} = '{1}'", key, inputs[key] ) );
-                // For example, Code = 'A' and Peril = 'EQ' becomes the filter string used both as
-                // the cache key and inside the XPath predicate.
+                    properties.Add( string.Format( "{0} = {1}", key, inputs[key].Contains( "'" ) ? "concat('" + inputs[key].Replace( "'", "', \"'\", '" ) + "')" : "'" + inputs[key] + "'" ) );
+                // For example, Code = 'A' and Peril = 'EQ' becomes the filter string used inside the
+                // XPath predicate and, with the output column, as the cache key.
                 var searchKey = string.Join( " and ", properties );
+                var cacheKey = output + ": " + searchKey;
 
                 // Already in cache
-                if( _cache.ContainsKey( searchKey ) )
-                    return _cache[searchKey];
+                if( _cache.ContainsKey( cacheKey ) )
+                    return _cache[cacheKey];
 
                 // Not in cache, so lookup the input value
                 var searchXpath = string.Format( "//row[{0}]", searchKey );
@@ -140,10 +143,8 @@ namespace VelroLor.Edm.Model.Config
                 var result = (_doc.SelectSingleNode( searchXpath ) ?? _doc.SelectSingleNode( "//row" )).GetInnerText( output );
 
                 // Cache the results
-                _cache[searchKey] = result;
+                _cache[cacheKey] = result;
 
-                // The result is cached per filter string only, and OutputColumn is not part of the
-                // key.
                 return result;
             }
         }

@@ -38,12 +38,12 @@ namespace VelroLor.Edm.Model.Config
         }
 
         /// <summary>
-        /// The getter throws while CurrencyModel is null, and only the setter creates it.
+        /// Null while CurrencyModel is null, and only the setter creates it.
         /// </summary>
         [DataMember]
         public string Currency
         {
-            get { return _currencyModel.CountryCurrencyName ; }
+            get { return _currencyModel != null ? _currencyModel.CountryCurrencyName : null; }
             set
             {
                 // Reuses the existing currency model so that setting Currency does not drop
@@ -57,9 +57,8 @@ namespace VelroLor.Edm.Model.Config
         [DataMember]
         public bool IsEdmConversion
         {
-            // Same null rule as Currency: reading before either setter runs throws
-            // NullReferenceException.
-            get { return _currencyModel.IsEdmConversion; }
+            // Same null rule as Currency: false before either setter runs.
+            get { return _currencyModel != null && _currencyModel.IsEdmConversion; }
             set
             {
                 var item = CurrencyModel != null ? CurrencyModel : new EdmCurrencyModel();

@@ -268,9 +268,8 @@ namespace VelroLor.Edm.Service.Real
                         String.Format("EDM Reinsurance\nEDM: {0}\nPortfolio: {1}\n" + currencyMessage, ExportConfig.EdmExport.EdmDatabase.EdmName, Portfolio.PortfolioName) :
                         String.Format("CEDE Reinsurance\nCEDE: {0}\nPortfolio: {1}\n" + currencyMessage, ExportConfig.EdmExport.EdmDatabase.EdmName, Portfolio.PortfolioName);
 
-                    // This is local time, but the format appends a literal 'Z', so the stamp is
-                    // labelled UTC without being converted.
-                    String dateTimeNow = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ssZ");
+                    // UTC time, as the literal 'Z' of the format says.
+                    String dateTimeNow = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
                     importConfig.SelectSingleNode("//locationDataset/preparedDate").InnerText = dateTimeNow;
                     importConfig.SelectSingleNode("//policyDataset/preparedDate").InnerText = dateTimeNow;
                     importConfig.SelectSingleNode("//reinsuranceDataset/preparedDate").InnerText = dateTimeNow;

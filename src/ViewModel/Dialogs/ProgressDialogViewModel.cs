@@ -69,7 +69,8 @@ namespace VelroLor.Edm.ViewModel.Dialogs
         public void OnCancel()
         {
             IsEnableCancel = false;
-            new Thread(() => { Canceller.Cancel(); }).Start();
+            var canceller = Canceller;
+            new Thread(() => { canceller.Cancel(); }).Start();
         }
 
         public bool CanCancel()

@@ -93,7 +93,7 @@ namespace VelroLor.Edm.ViewModel.Page
             set
             {
                 // deselect other databases
-                foreach (EdmDatabaseModel db in EdmList)
+                foreach (EdmDatabaseModel db in EdmList ?? Enumerable.Empty<EdmDatabaseModel>())
                 {
                     // IsSelected is kept on every item, with at most one true, so the list's check
                     // marks match SelectedEdm.
