@@ -53,9 +53,9 @@ namespace VelroLor.Edm.Properties {
             }
         }
         
-        internal static string CurrencyTableIInvalidMessage {
+        internal static string CurrencyTableInvalidMessage {
             get {
-                return ResourceManager.GetString("CurrencyTableIInvalidMessage", resourceCulture);
+                return ResourceManager.GetString("CurrencyTableInvalidMessage", resourceCulture);
             }
         }
         

@@ -8,7 +8,7 @@ namespace VelroLor.Edm.Service
     public interface ISqlServerService
     {
         Task<bool> LoginTest(SqlServerAuthModel ssAuthConfig, CancellationToken cancellationToken);
-        Task<ObservableCollection<EdmDatabaseModel>> ListEdmDatabases(SqlServerAuthModel ssAuthConfig, EdmVersionConfigModel EdmConfig);
+        Task<ObservableCollection<EdmDatabaseModel>> ListEdmDatabases(SqlServerAuthModel ssAuthConfig, EdmVersionConfigModel edmConfig);
         Task<string> GetEdmVersion(SqlServerAuthModel ssAuthConfig, string databaseName, string modelName);
         Task<ObservableCollection<PortfolioItemModel>> ListEdmPortfolios(SqlServerAuthModel ssAuthConfig, EdmDatabaseModel edmDatabase);
         Task<ObservableCollection<EdmCurrencyModel>> ListEdmCurrencyConversion(SqlServerAuthModel ssAuthConfig, EdmCurrencyModel edmCurrencyModel, string modelName);

@@ -21,7 +21,7 @@ namespace VelroLor.Edm.ViewModel
     public class MainViewModel : ViewModelBase
     {
         private readonly IFileService _fileService;
-        private readonly IUiNotificationService _mahAppsService;
+        private readonly IUiNotificationService _notificationService;
         readonly ObservableCollection<IWizardPage> _wizardPages = new ObservableCollection<IWizardPage>();
         ApplicationDataModel _AppData;
         IWizardPage _currentPage;
@@ -30,7 +30,7 @@ namespace VelroLor.Edm.ViewModel
         private string _pageTitle;
         private bool _isEnableBackNext;
 
-        private string _model = string.Empty;
+        private string _modelName = string.Empty;
 
         public MainViewModel()
         {
@@ -38,12 +38,12 @@ namespace VelroLor.Edm.ViewModel
             NextText = Properties.Resources.NavButtonNext;
 
             _fileService = ServiceLocator.Current.GetInstance<IFileService>();
-            _mahAppsService = ServiceLocator.Current.GetInstance<IUiNotificationService>();
+            _notificationService = ServiceLocator.Current.GetInstance<IUiNotificationService>();
             AppData = ServiceLocator.Current.GetInstance<ApplicationDataModel>();
 
             Messenger.Default.Register<WizardMessages>(this, WizardMessageHandler);
             Messenger.Default.Register<AppInitMessages>(this, AppInitMessageHandler);
-            Messenger.Default.Register<UiNotificationMessages>(this, MahAppsMessageHandler);
+            Messenger.Default.Register<UiNotificationMessages>(this, UiNotificationMessageHandler);
 
             InitializeCommands();
 
@@ -72,7 +72,7 @@ namespace VelroLor.Edm.ViewModel
             ViewModelLocator locator = new ViewModelLocator();
 
             _wizardPages.Add(locator.VelroLorAuthList);
-            _wizardPages.Add(locator.SqlServerServerAuthList);
+            _wizardPages.Add(locator.SqlServerAuthList);
             _wizardPages.Add(locator.AvailableEdms);
             _wizardPages.Add(locator.AvailablePortfolios);
             _wizardPages.Add(locator.ChooseCurrency);
@@ -145,26 +145,26 @@ namespace VelroLor.Edm.ViewModel
             });
         }
 
-        private void MahAppsMessageHandler(UiNotificationMessages message)
+        private void UiNotificationMessageHandler(UiNotificationMessages message)
         {
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
                 switch (message.Action)
                 {
                     case UiNotificationMessages.Actions.Close:
-                        _mahAppsService.CloseWindow();
+                        _notificationService.CloseWindow();
                         break;
 
                     case UiNotificationMessages.Actions.ShowMessage:
-                        _mahAppsService.ShowMessage(message.Style, message.Message, message.Title);
+                        _notificationService.ShowMessage(message.Style, message.Message, message.Title);
                         break;
 
                     case UiNotificationMessages.Actions.ShowProgress:
-                        _mahAppsService.ShowProgress(message.Message);
+                        _notificationService.ShowProgress(message.Message);
                         break;
 
                     case UiNotificationMessages.Actions.HideProgress:
-                        _mahAppsService.HideProgress();
+                        _notificationService.HideProgress();
                         break;
 
                     default:
@@ -222,8 +222,8 @@ namespace VelroLor.Edm.ViewModel
 
         public string ModelName
         {
-            get => _model;
-            set { Set(() => ModelName, ref _model, value); }
+            get => _modelName;
+            set { Set(() => ModelName, ref _modelName, value); }
         }
 
         #endregion
@@ -252,7 +252,7 @@ namespace VelroLor.Edm.ViewModel
             // All later pages share the same ExportConfig instance, so a choice made on one page
             // is seen by every page after it.
             locator.VelroLorAuthList.Model = AppData.AppConfig.VelroLorAuthItems;
-            locator.SqlServerServerAuthList.Model = AppData.AppConfig.SqlServerAuthItems;
+            locator.SqlServerAuthList.Model = AppData.AppConfig.SqlServerAuthItems;
             locator.AvailableEdms.Model = AppData.ExportConfig;
             locator.AvailablePortfolios.Model = AppData.ExportConfig;
             locator.ChooseCurrency.Model = AppData.ExportConfig;

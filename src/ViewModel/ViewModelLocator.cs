@@ -43,9 +43,9 @@ namespace VelroLor.Edm.ViewModel
         public VelroLorAuthListViewModel VelroLorAuthList => ServiceLocator.Current.GetInstance<VelroLorAuthListViewModel>();
 
         /// <summary>
-        /// Gets the SqlServerServerAuthList property.
+        /// Gets the SqlServerAuthList property.
         /// </summary>
-        public SqlServerAuthListViewModel SqlServerServerAuthList => ServiceLocator.Current.GetInstance<SqlServerAuthListViewModel>();
+        public SqlServerAuthListViewModel SqlServerAuthList => ServiceLocator.Current.GetInstance<SqlServerAuthListViewModel>();
 
         /// <summary>
         /// Gets the AvailableEdms property.
@@ -88,9 +88,9 @@ namespace VelroLor.Edm.ViewModel
         public AboutDialogViewModel AboutDialog => ServiceLocator.Current.GetInstance<AboutDialogViewModel>();
 
         /// <summary>
-        /// Gets the MesageDialog property.
+        /// Gets the MessageDialog property.
         /// </summary>
-        public MessageDialogViewModel MesageDialog => ServiceLocator.Current.GetInstance<MessageDialogViewModel>();
+        public MessageDialogViewModel MessageDialog => ServiceLocator.Current.GetInstance<MessageDialogViewModel>();
 
         /// <summary>
         /// Gets the ProgressDialog property.

@@ -173,7 +173,7 @@ namespace VelroLor.Edm.Tests
                     Assert.Equal(Resources.TitleErrorCurrencyListError, noTable.Title);
                     var duplicate = app.Ui.Messages[2];
                     Assert.Equal(string.Format(Resources.ErrorCurrencyFailValidation, string.Format(Resources.ErrorDupCurrCode, "EUR")), duplicate.Message);
-                    Assert.Equal(Resources.CurrencyTableIInvalidMessage, app.Locator.ChooseCurrency.CurrencyMessage);
+                    Assert.Equal(Resources.CurrencyTableInvalidMessage, app.Locator.ChooseCurrency.CurrencyMessage);
                 });
             }
         }

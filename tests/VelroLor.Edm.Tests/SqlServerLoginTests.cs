@@ -20,8 +20,8 @@ namespace VelroLor.Edm.Tests
         {
             await app.Start();
             await app.PassCloudLogin(organization ?? new VelroLorOrgModel { IsBridgeEnabled = true, MaxColumns = 500, MaxRows = 1000 });
-            app.Locator.SqlServerServerAuthList.Model.Items[0] = login;
-            app.Locator.SqlServerServerAuthList.Model.SelectFirst();
+            app.Locator.SqlServerAuthList.Model.Items[0] = login;
+            app.Locator.SqlServerAuthList.Model.SelectFirst();
         }
 
         [Fact]
@@ -35,7 +35,7 @@ namespace VelroLor.Edm.Tests
                     var login = sql.Login();
                     await ToSqlPage(app, login);
 
-                    app.Locator.SqlServerServerAuthList.ValidateSelectedCommand.Execute(null);
+                    app.Locator.SqlServerAuthList.ValidateSelectedCommand.Execute(null);
                     var shown = await app.WaitForMessage();
 
                     Assert.Equal(string.Format(Resources.SuccessSqlLogin, login.ServerName), shown.Message);
@@ -54,7 +54,7 @@ namespace VelroLor.Edm.Tests
                     var login = sql.Login("wrong");
                     await ToSqlPage(app, login);
 
-                    app.Locator.SqlServerServerAuthList.ValidateSelectedCommand.Execute(null);
+                    app.Locator.SqlServerAuthList.ValidateSelectedCommand.Execute(null);
                     var shown = await app.WaitForMessage();
 
                     Assert.Equal(Resources.TitleSqlLoginError, shown.Title);
@@ -81,7 +81,7 @@ namespace VelroLor.Edm.Tests
                     app.Locator.Main.NextPageCommand.Execute(null);
                     Assert.Equal(Resources.TitleErrorSavingFile, (await app.WaitForMessage()).Title);
                     await UiThread.WaitFor(() => app.Locator.Main.IsEnableBackNext);
-                    Assert.Same(app.Locator.SqlServerServerAuthList, app.Locator.Main.CurrentPage);
+                    Assert.Same(app.Locator.SqlServerAuthList, app.Locator.Main.CurrentPage);
                     app.AppData.AppConfigFilename = file;
 
                     await app.Next(app.Locator.AvailableEdms);

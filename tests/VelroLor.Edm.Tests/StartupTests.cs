@@ -39,7 +39,7 @@ namespace VelroLor.Edm.Tests
 
                     Assert.Equal("https://second.example", app.Locator.VelroLorAuthList.Model.SelectedItem.OrganizationUrl);
                     Assert.Equal("user-key", app.Locator.VelroLorAuthList.Model.SelectedItem.UserApiKey);
-                    Assert.Equal("secret", app.Locator.SqlServerServerAuthList.Model.SelectedItem.Password);
+                    Assert.Equal("secret", app.Locator.SqlServerAuthList.Model.SelectedItem.Password);
                     Assert.Same(app.AppData.ExportConfig, app.Locator.ChooseCurrency.Model);
                     Assert.NotEmpty(app.AppData.EdmConfig.EdmVersions);
                     Assert.Empty(app.Ui.Messages);

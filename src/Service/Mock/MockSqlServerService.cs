@@ -114,7 +114,7 @@ namespace VelroLor.Edm.Service.Mock
         /// the duplicate error message depends on, because that message lists entries by factor
         /// rather than by repeated code.
         /// </summary>
-        private static readonly ObservableCollection<EdmCurrencyModel> _invaliDupCodeCurrencyList =
+        private static readonly ObservableCollection<EdmCurrencyModel> _invalidDupCodeCurrencyList =
             new ObservableCollection<EdmCurrencyModel>
             {
                 new EdmCurrencyModel("USD", -1.0f, DateTime.Now.ToString("yyyy-MM-dd"), false),
@@ -142,30 +142,30 @@ namespace VelroLor.Edm.Service.Mock
         /// bad entry first, then "Edm Database 0" to "Edm Database 99".
         /// </summary>
         public Task<ObservableCollection<EdmDatabaseModel>> ListEdmDatabases(SqlServerAuthModel ssAuthConfig,
-            EdmVersionConfigModel EdmConfig)
+            EdmVersionConfigModel edmConfig)
         {
             return Task.Run(async () =>
             {
                 await Task.Delay(1000);
-                var bar = new ObservableCollection<EdmDatabaseModel>();
+                var edmList = new ObservableCollection<EdmDatabaseModel>();
                 if (ssAuthConfig.ServerName == "noedmlist")
                 {
-                    return bar;
+                    return edmList;
                 }
 
                 // No EdmVersionConfig is set for the bad entry, so it stays at its default. Only
                 // the generated databases look up a config.
                 var edm = new EdmDatabaseModel() { EdmName = _testBadEdmDatabase, EdmVersion = "9.9" };
-                bar.Add(edm);
+                edmList.Add(edm);
                 for (var i = 0; i < 100; ++i)
                 {
                     edm = new EdmDatabaseModel() { EdmName = $"Edm Database {i}", EdmVersion = "13.0" };
-                    // EdmConfig must be non-null here, or the lookup throws inside the task and
+                    // edmConfig must be non-null here, or the lookup throws inside the task and
                     // the returned task faults.
-                    edm.EdmVersionConfig = EdmConfig.FindConfigForVersion(edm.EdmVersion, "EDM");
-                    bar.Add(edm);
+                    edm.EdmVersionConfig = edmConfig.FindConfigForVersion(edm.EdmVersion, "EDM");
+                    edmList.Add(edm);
                 }
-                return bar;
+                return edmList;
             });
         }
         /// <summary>
@@ -190,7 +190,7 @@ namespace VelroLor.Edm.Service.Mock
             return Task.Run(async () =>
             {
                 await Task.Delay(1000);
-                var bar = new ObservableCollection<PortfolioItemModel>();
+                var portfolioList = new ObservableCollection<PortfolioItemModel>();
                 for (var i = 0; i < 100; ++i)
                 {
                     var portfolioItemModel = new PortfolioItemModel()
@@ -198,10 +198,10 @@ namespace VelroLor.Edm.Service.Mock
                         PortfolioName = $"PortfolioName {i}",
                         PortfolioId = i.ToString()
                     };
-                    bar.Add(portfolioItemModel);
+                    portfolioList.Add(portfolioItemModel);
                 }
 
-                return bar;
+                return portfolioList;
             });
         }
         /// <summary>
@@ -217,7 +217,7 @@ namespace VelroLor.Edm.Service.Mock
                 await Task.Delay(1000);
                 // This new collection is discarded, because every branch below either returns or
                 // replaces it with a shared static list.
-                var bar = new ObservableCollection<EdmCurrencyModel>();
+                var currencyList = new ObservableCollection<EdmCurrencyModel>();
 
                 if (ssAuthConfig.ServerName == "nocurrencytable")
                 {
@@ -225,39 +225,39 @@ namespace VelroLor.Edm.Service.Mock
                 }
                 if (ssAuthConfig.ServerName == "invalidcurrencydupecodetable")
                 {
-                    bar = _invaliDupCodeCurrencyList;
+                    currencyList = _invalidDupCodeCurrencyList;
                 }
                 else if (ssAuthConfig.ServerName == "invalidcurrencyxxfactor0valuetable")
                 {
-                    bar = _invalidXxFactor0ValCurrencyList;
+                    currencyList = _invalidXxFactor0ValCurrencyList;
                 }
                 else if (ssAuthConfig.ServerName == "invalidcurrencyxxfactorneg1table")
                 {
-                    bar = _invalidXxFactorNeg1ValCurrencyList;
+                    currencyList = _invalidXxFactorNeg1ValCurrencyList;
                 }
                 else
                 {
-                    bar = _currencyList;
+                    currencyList = _currencyList;
                 }
 
                 // check for duplicate currency codes
-                if (bar.GroupBy(x => new { CountryCurrencyName = x.CountryCurrencyName })
+                if (currencyList.GroupBy(x => new { CountryCurrencyName = x.CountryCurrencyName })
                         .Any(e => e.Count() > 1))
                 {
                     // This list is built from entries with a factor at or below zero, not from the
                     // repeated codes. For the duplicate table that gives "USD,USD".
-                    var dupeList = bar.Where(i => i.ConversionFactor <= 0)
+                    var dupeList = currencyList.Where(i => i.ConversionFactor <= 0)
                         .Select(j => j.CountryCurrencyName).ToList();
                     throw new InvalidOperationException(string.Format(Resources.ErrorDupCurrCode, string.Join(",", dupeList)));
                 }
                 // check for invalid conversion factors
-                else if (bar.Select(x => x.ConversionFactor <= 0).Any(e => e))
+                else if (currencyList.Select(x => x.ConversionFactor <= 0).Any(e => e))
                 {
-                    var invalidXXList = bar.Where(i => i.ConversionFactor <= 0)
+                    var invalidXXList = currencyList.Where(i => i.ConversionFactor <= 0)
                         .Select(j => j.CountryCurrencyName).ToList();
                     throw new InvalidOperationException(string.Format(Resources.ErrorInvalidXxFactor, string.Join(",", invalidXXList)));
                 }
-                return bar;
+                return currencyList;
             });
         }
         /// <summary>

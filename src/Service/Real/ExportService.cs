@@ -578,9 +578,9 @@ namespace VelroLor.Edm.Service.Real
 
             #region Constructors
 
-            public ExportCsvFile(ExporterPortfolio exporterPortfolioExporter, string sqlFilename, bool isExtractSC, string modelName)
+            public ExportCsvFile(ExporterPortfolio exporterPortfolio, string sqlFilename, bool isExtractSC, string modelName)
             {
-                ExporterPortfolioExporter = exporterPortfolioExporter;
+                ExporterPortfolio = exporterPortfolio;
                 SqlFilename = sqlFilename;
                 IsExtractSC = isExtractSC;
                 CountRows = 0;
@@ -596,7 +596,7 @@ namespace VelroLor.Edm.Service.Real
             protected abstract ExportProgressMessages.Actions ActionCount { get; }
             protected abstract ExportProgressMessages.Actions ActionComplete { get; }
 
-            public ExporterPortfolio ExporterPortfolioExporter { get; private set; }
+            public ExporterPortfolio ExporterPortfolio { get; private set; }
             public string SqlFilename { get; private set; }
             public String ModelName { get; private set; }
             public Boolean IsExtractSC { get; private set; }
@@ -613,7 +613,7 @@ namespace VelroLor.Edm.Service.Real
 
             public void Export()
             {
-                Messenger.Default.Send(new ExportProgressMessages(ActionStart, ExporterPortfolioExporter.Portfolio.PortfolioName, 0));
+                Messenger.Default.Send(new ExportProgressMessages(ActionStart, ExporterPortfolio.Portfolio.PortfolioName, 0));
 
                 CountRows = 0;
 
@@ -630,22 +630,22 @@ namespace VelroLor.Edm.Service.Real
                         // if the export fails midway.
                         streamWriter.AutoFlush = true;
 
-                        using (var command = new SqlCommand(File.ReadAllText(SqlFilename), ExporterPortfolioExporter.Connection))
+                        using (var command = new SqlCommand(File.ReadAllText(SqlFilename), ExporterPortfolio.Connection))
                         {
                             command.CommandTimeout = TIMEOUT_COMMAND;
                             command.Parameters.Clear();
                             if (ModelName.Equals("CEDE"))
                             {
-                                var IsCurrencyCon = ExporterPortfolioExporter.ExportConfig.EdmExport.CurrencyModel.IsEdmConversion ? "1" : "0";
+                                var IsCurrencyCon = ExporterPortfolio.ExportConfig.EdmExport.CurrencyModel.IsEdmConversion ? "1" : "0";
                                 command.Parameters.AddWithValue("@IsCurrencyCon", IsCurrencyCon);
-                                command.Parameters.AddWithValue("@TagCurrency", ExporterPortfolioExporter.ExportConfig.EdmExport.CurrencyModel.CountryCurrencyName);
-                                command.Parameters.AddWithValue("@ExposureSetSID", ExporterPortfolioExporter.Portfolio.PortfolioId);
+                                command.Parameters.AddWithValue("@TagCurrency", ExporterPortfolio.ExportConfig.EdmExport.CurrencyModel.CountryCurrencyName);
+                                command.Parameters.AddWithValue("@ExposureSetSID", ExporterPortfolio.Portfolio.PortfolioId);
                             }
                             else
                             {
-                                command.Parameters.AddWithValue("@PortfolioId", ExporterPortfolioExporter.Portfolio.PortfolioId);
-                                command.Parameters.AddWithValue("@CurrencyTo", ExporterPortfolioExporter.ExportConfig.EdmExport.CurrencyModel.CountryCurrencyName);
-                                command.Parameters.AddWithValue("@IsCurrencyConvert", ExporterPortfolioExporter.ExportConfig.EdmExport.CurrencyModel.IsEdmConversion);
+                                command.Parameters.AddWithValue("@PortfolioId", ExporterPortfolio.Portfolio.PortfolioId);
+                                command.Parameters.AddWithValue("@CurrencyTo", ExporterPortfolio.ExportConfig.EdmExport.CurrencyModel.CountryCurrencyName);
+                                command.Parameters.AddWithValue("@IsCurrencyConvert", ExporterPortfolio.ExportConfig.EdmExport.CurrencyModel.IsEdmConversion);
                             }
 
                             using (SqlDataReader reader = command.ExecuteReader())
@@ -698,7 +698,7 @@ namespace VelroLor.Edm.Service.Real
                     finally
                     {
                         ExportService.LogMessage(MessageLevel.Info, String.Format(Resources.EdmExStatusCsvExportResults, CsvFilename, CountRows));
-                        Messenger.Default.Send(new ExportProgressMessages(ActionComplete, ExporterPortfolioExporter.Portfolio.PortfolioName, 0));
+                        Messenger.Default.Send(new ExportProgressMessages(ActionComplete, ExporterPortfolio.Portfolio.PortfolioName, 0));
                     }
                 }
             }
@@ -710,7 +710,7 @@ namespace VelroLor.Edm.Service.Real
                     return;
                 }
 
-                Messenger.Default.Send(new ExportProgressMessages(ActionCount, ExporterPortfolioExporter.Portfolio.PortfolioName, CountRows));
+                Messenger.Default.Send(new ExportProgressMessages(ActionCount, ExporterPortfolio.Portfolio.PortfolioName, CountRows));
                 // The short pause after each progress message gives the UI thread time to process
                 // it, at a cost of about 10 ms per 100 rows.
                 Thread.Sleep(10);
@@ -720,19 +720,19 @@ namespace VelroLor.Edm.Service.Real
             {
                 if (CountRows == 0)
                 {
-                    throw new ExportWarning(String.Format(Resources.EdmExWarnCsvZeroRecords, ExporterPortfolioExporter.Portfolio.PortfolioName, FilePrefix));
+                    throw new ExportWarning(String.Format(Resources.EdmExWarnCsvZeroRecords, ExporterPortfolio.Portfolio.PortfolioName, FilePrefix));
                 }
 
-                if (CountRows > ExporterPortfolioExporter.ExportConfig.VelroLorAuthItem.Organization.MaxRows)
+                if (CountRows > ExporterPortfolio.ExportConfig.VelroLorAuthItem.Organization.MaxRows)
                 {
                     throw new Exception(String.Format(Resources.EdmExErrorCsvTooManyRecords,
-                        ExporterPortfolioExporter.Portfolio.PortfolioName, CountRows, FilePrefix, ExporterPortfolioExporter.ExportConfig.VelroLorAuthItem.Organization.MaxRows));
+                        ExporterPortfolio.Portfolio.PortfolioName, CountRows, FilePrefix, ExporterPortfolio.ExportConfig.VelroLorAuthItem.Organization.MaxRows));
                 }
             }
 
             private void GenerateCsvFilename()
             {
-                CsvFilename = Path.Combine(ExporterPortfolioExporter.PortfolioFoldername, FilePrefix + ".csv");
+                CsvFilename = Path.Combine(ExporterPortfolio.PortfolioFoldername, FilePrefix + ".csv");
                 FileUtils.CreateDirectory(CsvFilename);
             }
 
@@ -783,7 +783,7 @@ namespace VelroLor.Edm.Service.Real
             private void TranslateRowValues(IList<string> columns, IList<string> values)
             {
                 // Translate the input columns into output columns
-                foreach (EdmVersionTranslatorItemModel item in ExporterPortfolioExporter.ExportConfig.EdmExport.EdmDatabase.EdmVersionConfig.Translators)
+                foreach (EdmVersionTranslatorItemModel item in ExporterPortfolio.ExportConfig.EdmExport.EdmDatabase.EdmVersionConfig.Translators)
                 {
                     int outputIndex = columns.IndexOf(item.OutputColumn);
                     if (outputIndex >= 0)

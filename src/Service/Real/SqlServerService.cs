@@ -34,7 +34,7 @@ namespace VelroLor.Edm.Service.Real
             return task;
         }
 
-        public Task<ObservableCollection<EdmDatabaseModel>> ListEdmDatabases(SqlServerAuthModel ssAuthConfig, EdmVersionConfigModel EdmConfig)
+        public Task<ObservableCollection<EdmDatabaseModel>> ListEdmDatabases(SqlServerAuthModel ssAuthConfig, EdmVersionConfigModel edmConfig)
         {
             return Task.Run(() =>
             {

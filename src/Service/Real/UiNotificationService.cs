@@ -40,7 +40,7 @@ namespace VelroLor.Edm.Service.Real
 
             viewModel.Message = message;
             viewModel.Title = title ?? "VelroLor Bridge ETL";
-            viewModel.DialogDialogStyle = style;
+            viewModel.DialogStyle = style;
 
             return await ShowCustomDialog<SkMessageDialogResult>(searchDialog);
         }

@@ -108,7 +108,7 @@ namespace VelroLor.Edm.Service.Real
             Messenger.Default.Send(new UiNotificationMessages(UiNotificationMessages.Actions.Close));
         }
 
-        private void DownloadFile(string p, string tempPath)
+        private void DownloadFile(string url, string tempPath)
         {
             var webClient = new WebClient();
 
@@ -118,7 +118,7 @@ namespace VelroLor.Edm.Service.Real
             //Get the user credentails, since this might be a proxy
             webClient.Proxy.Credentials = CredentialCache.DefaultCredentials;
 
-            webClient.DownloadFile(p, tempPath);
+            webClient.DownloadFile(url, tempPath);
         }
     }
 

@@ -50,12 +50,12 @@ namespace VelroLor.Edm.ViewModel.Dialogs
         /// Setting the style also sets which buttons are visible and their captions, so set it
         /// after any custom captions or they are overwritten.
         /// </summary>
-        public SkMessageDialogStyle DialogDialogStyle
+        public SkMessageDialogStyle DialogStyle
         {
             get { return (_dialogStyle); }
             set
             {
-                Set(() => DialogDialogStyle, ref _dialogStyle,value);
+                Set(() => DialogStyle, ref _dialogStyle,value);
                 // Information: Close only. Question: Yes and No. Report: Close plus Report. Any
                 // other value leaves the buttons as they were.
                 switch (_dialogStyle)

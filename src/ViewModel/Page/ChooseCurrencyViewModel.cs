@@ -135,7 +135,7 @@ namespace VelroLor.Edm.ViewModel.Page
             string message = null;
             if (error != null)
             {
-                CurrencyMessage = Properties.Resources.CurrencyTableIInvalidMessage;
+                CurrencyMessage = Properties.Resources.CurrencyTableInvalidMessage;
                 message = string.Format(Properties.Resources.ErrorCurrencyFailValidation, error.Message);
             }
             else if (list == null || list.Count < 1)

@@ -92,7 +92,7 @@ namespace VelroLor.Edm.Tests.Support
             Locator.VelroLorAuthList.Model.Items[0] = CloudLogin(organization);
             Locator.VelroLorAuthList.Model.SelectFirst();
             Messenger.Default.Send(new WizardMessages(WizardMessages.Actions.Next));
-            await UiThread.WaitFor(() => Locator.Main.CurrentPage == Locator.SqlServerServerAuthList);
+            await UiThread.WaitFor(() => Locator.Main.CurrentPage == Locator.SqlServerAuthList);
         }
 
         /// <summary>
