@@ -49,37 +49,37 @@ namespace VelroLor.Edm.Service.Mock
                     appConfig.SqlServerAuthItems.Items.Add(new SqlServerAuthModel()
                     {
                         ServerName = "someserver",
-                        AuthType = "Windows (Trusted)"
+                        AuthType = SqlServerAuthModel.AUTH_TRUSTED
                     });
 
                     appConfig.SqlServerAuthItems.Items.Add(new SqlServerAuthModel
                     {
                         ServerName = "noedmlist",
-                        AuthType = "Windows (Trusted)"
+                        AuthType = SqlServerAuthModel.AUTH_TRUSTED
                     });
 
                     appConfig.SqlServerAuthItems.Items.Add(new SqlServerAuthModel()
                     {
                         ServerName = "nocurrencytable",
-                        AuthType = "Windows (Trusted)"
+                        AuthType = SqlServerAuthModel.AUTH_TRUSTED
                     });
 
                     appConfig.SqlServerAuthItems.Items.Add(new SqlServerAuthModel()
                     {
                         ServerName = "invalidcurrencyxxfactor0valuetable",
-                        AuthType = "Windows (Trusted)"
+                        AuthType = SqlServerAuthModel.AUTH_TRUSTED
                     });
 
                     appConfig.SqlServerAuthItems.Items.Add(new SqlServerAuthModel()
                     {
                         ServerName = "invalidcurrencyxxfactorneg1table",
-                        AuthType = "Windows (Trusted)"
+                        AuthType = SqlServerAuthModel.AUTH_TRUSTED
                     });
 
                     appConfig.SqlServerAuthItems.Items.Add(new SqlServerAuthModel()
                     {
                         ServerName = "invalidcurrencydupecodetable",
-                        AuthType = "Windows (Trusted)"
+                        AuthType = SqlServerAuthModel.AUTH_TRUSTED
                     });
 
                     return appConfig;

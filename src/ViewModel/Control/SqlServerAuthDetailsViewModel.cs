@@ -21,7 +21,7 @@ namespace VelroLor.Edm.ViewModel.Control
         /// These auth types are offered in the editor; the list page also checks a "Connection
         /// String" type, which is not offered here.
         /// </summary>
-        private ObservableCollection<string> _ValidAuthTypes = new ObservableCollection<string>(new[] { "Windows (Trusted)", "Windows", "SQL" });
+        private ObservableCollection<string> _ValidAuthTypes = new ObservableCollection<string>(new[] { SqlServerAuthModel.AUTH_TRUSTED, SqlServerAuthModel.AUTH_WINDOWS, SqlServerAuthModel.AUTH_SQL });
         public ObservableCollection<string> ValidAuthTypes { get { return (_ValidAuthTypes); } set { Set(() => ValidAuthTypes, ref _ValidAuthTypes, value); } }
 
 

@@ -37,23 +37,23 @@ namespace VelroLor.Edm.ViewModel.Page
         public override bool CanNext()
         {
             if (Model == null || Model.SelectedItem == null) return false;
-            if (Model.SelectedItem.AuthType == "SQL")
+            if (Model.SelectedItem.AuthType == SqlServerAuthModel.AUTH_SQL)
             {
                 if (string.IsNullOrWhiteSpace(Model.SelectedItem.ServerName) ||
                     string.IsNullOrWhiteSpace(Model.SelectedItem.Username) ||
                     string.IsNullOrWhiteSpace(Model.SelectedItem.Password)) return false;
             }
-            else if (Model.SelectedItem.AuthType == "Windows")
+            else if (Model.SelectedItem.AuthType == SqlServerAuthModel.AUTH_WINDOWS)
             {
                 if (string.IsNullOrWhiteSpace(Model.SelectedItem.ServerName) ||
                     string.IsNullOrWhiteSpace(Model.SelectedItem.Username) ||
                     string.IsNullOrWhiteSpace(Model.SelectedItem.Password)) return false;
             }
-            else if (Model.SelectedItem.AuthType == "Windows (Trusted)")
+            else if (Model.SelectedItem.AuthType == SqlServerAuthModel.AUTH_TRUSTED)
             {
                 if (string.IsNullOrWhiteSpace(Model.SelectedItem.ServerName)) return false;
             }
-            else if (Model.SelectedItem.AuthType == "Connection String")
+            else if (Model.SelectedItem.AuthType == SqlServerAuthModel.AUTH_CONNECTION_STRING)
             {
                 if (string.IsNullOrWhiteSpace(Model.SelectedItem.ConnectionString)) return (false);
             }
