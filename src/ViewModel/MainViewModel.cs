@@ -110,7 +110,7 @@ namespace VelroLor.Edm.ViewModel
                     case WizardMessages.Actions.GotoSummary:
                         // Jumps straight to the summary with isNext false, so the summary gets
                         // OnShowBack rather than OnShowNext.
-                        ShowPage(_wizardPages.IndexOf((new ViewModelLocator()).ExportSummary), false);
+                        ShowPage(_wizardPages.IndexOf(new ViewModelLocator().ExportSummary), false);
                         break;
                     case WizardMessages.Actions.ChangeTitle:
                         PageTitle = message.Title;

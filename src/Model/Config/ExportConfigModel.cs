@@ -48,7 +48,7 @@ namespace VelroLor.Edm.Model.Config
             {
                 // Reuses the existing currency model so that setting Currency does not drop
                 // IsEdmConversion, in whichever order they are deserialized.
-                var item = CurrencyModel != null ? CurrencyModel : new EdmCurrencyModel();
+                var item = CurrencyModel ?? new EdmCurrencyModel();
                 item.CountryCurrencyName = value;
                 CurrencyModel = item;
             }
@@ -61,7 +61,7 @@ namespace VelroLor.Edm.Model.Config
             get { return _currencyModel != null && _currencyModel.IsEdmConversion; }
             set
             {
-                var item = CurrencyModel != null ? CurrencyModel : new EdmCurrencyModel();
+                var item = CurrencyModel ?? new EdmCurrencyModel();
                 item.IsEdmConversion = value;
                 CurrencyModel = item;
             }

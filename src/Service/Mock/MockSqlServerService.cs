@@ -193,12 +193,11 @@ namespace VelroLor.Edm.Service.Mock
                 var portfolioList = new ObservableCollection<PortfolioItemModel>();
                 for (var i = 0; i < 100; ++i)
                 {
-                    var portfolioItemModel = new PortfolioItemModel()
+                    portfolioList.Add(new PortfolioItemModel()
                     {
                         PortfolioName = $"PortfolioName {i}",
                         PortfolioId = i.ToString()
-                    };
-                    portfolioList.Add(portfolioItemModel);
+                    });
                 }
 
                 return portfolioList;

@@ -237,7 +237,7 @@ namespace VelroLor.Edm.Service.Real
                     var currencyMessage = (ExportConfig.EdmExport.CurrencyModel.IsEdmConversion) ? String.Format(
                         "Currency converted to {0} based on rates from {1}",
                         ExportConfig.EdmExport.CurrencyModel.CountryCurrencyName,
-                        ExportConfig.EdmExport.CurrencyModel.ConversionDate) : String.Format("No currency conversion was used");
+                        ExportConfig.EdmExport.CurrencyModel.ConversionDate) : "No currency conversion was used";
 
                     importConfig.SelectSingleNode("//locationDataset/description").InnerText =
                         (ExportConfig.EdmExport.EdmDatabase.ModelName.Equals("EDM")) ?
@@ -291,15 +291,15 @@ namespace VelroLor.Edm.Service.Real
                     if (this.isExtractSC)
                     {
                         var locationDataset = importConfig.SelectSingleNode("//locationDataset");
-                        AppendXmlFragment(locationDataset, String.Format(
-                            "<locationColumn><name>velrolor_special_conditions</name><label>VelroLor Special Conditions</label><type>SpecialConditions</type></locationColumn>"));
-                        AppendXmlFragment(locationDataset, String.Format(
-                            "<locationColumn><name>velrolor_special_conditions_count</name><label>VelroLor Special Conditions Count</label><type>Integer</type></locationColumn>"));
+                        AppendXmlFragment(locationDataset,
+                            "<locationColumn><name>velrolor_special_conditions</name><label>VelroLor Special Conditions</label><type>SpecialConditions</type></locationColumn>");
+                        AppendXmlFragment(locationDataset,
+                            "<locationColumn><name>velrolor_special_conditions_count</name><label>VelroLor Special Conditions Count</label><type>Integer</type></locationColumn>");
                         var policyDataset = importConfig.SelectSingleNode("//policyDataset");
-                        AppendXmlFragment(policyDataset, String.Format(
-                            "<policyColumn><name>velrolor_special_conditions</name><label>VelroLor Special Conditions</label><type>SpecialConditions</type></policyColumn>"));
-                        AppendXmlFragment(policyDataset, String.Format(
-                            "<policyColumn><name>velrolor_special_conditions_count</name><label>VelroLor Special Conditions Count</label><type>Integer</type></policyColumn>"));
+                        AppendXmlFragment(policyDataset,
+                            "<policyColumn><name>velrolor_special_conditions</name><label>VelroLor Special Conditions</label><type>SpecialConditions</type></policyColumn>");
+                        AppendXmlFragment(policyDataset,
+                            "<policyColumn><name>velrolor_special_conditions_count</name><label>VelroLor Special Conditions Count</label><type>Integer</type></policyColumn>");
                     }
 
                     importConfig.Save(insuranceImportConfigPath);
@@ -636,8 +636,7 @@ namespace VelroLor.Edm.Service.Real
                             command.Parameters.Clear();
                             if (ModelName.Equals("CEDE"))
                             {
-                                var IsCurrencyCon = ExporterPortfolio.ExportConfig.EdmExport.CurrencyModel.IsEdmConversion ? "1" : "0";
-                                command.Parameters.AddWithValue("@IsCurrencyCon", IsCurrencyCon);
+                                command.Parameters.AddWithValue("@IsCurrencyCon", ExporterPortfolio.ExportConfig.EdmExport.CurrencyModel.IsEdmConversion ? "1" : "0");
                                 command.Parameters.AddWithValue("@TagCurrency", ExporterPortfolio.ExportConfig.EdmExport.CurrencyModel.CountryCurrencyName);
                                 command.Parameters.AddWithValue("@ExposureSetSID", ExporterPortfolio.Portfolio.PortfolioId);
                             }

@@ -15,7 +15,7 @@ namespace VelroLor.Edm.Service.Real
     {
         public Task<bool> LoginTest(SqlServerAuthModel ssAuthConfig, CancellationToken cancellationToken)
         {
-            var task = Task.Factory.StartNew(() =>
+            return Task.Factory.StartNew(() =>
             {
                 // Cancelling aborts the worker thread, so a blocking Open can be interrupted. The
                 // token is also passed to StartNew, so an already-cancelled token never starts the
@@ -31,7 +31,6 @@ namespace VelroLor.Edm.Service.Real
                     }
                 }
             }, cancellationToken);
-            return task;
         }
 
         public Task<ObservableCollection<EdmDatabaseModel>> ListEdmDatabases(SqlServerAuthModel ssAuthConfig, EdmVersionConfigModel edmConfig)
@@ -39,9 +38,8 @@ namespace VelroLor.Edm.Service.Real
             return Task.Run(() =>
             {
                 var edmList = new ObservableCollection<EdmDatabaseModel>();
-                var connStr = ssAuthConfig.SqlServerConnectionString;
                 // Returns every database on the server with no filtering, sorted by name.
-                foreach (DataRow row in RunQuery(connStr, "SELECT name FROM sys.databases").Rows)
+                foreach (DataRow row in RunQuery(ssAuthConfig.SqlServerConnectionString, "SELECT name FROM sys.databases").Rows)
                 {
                     var item = new EdmDatabaseModel();
 
@@ -151,7 +149,7 @@ namespace VelroLor.Edm.Service.Real
                     {
                         var result = currencyList.GroupBy(x => x.CountryCurrencyName)
                         .Where(group => group.Count() > 1)
-                        .Select(j => j.Key.ToString())
+                        .Select(j => j.Key)
                         .ToList();
 
                         throw new InvalidOperationException(string.Format(Properties.Resources.ErrorDupCurrCode, string.Join(",", result)));
