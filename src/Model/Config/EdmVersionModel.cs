@@ -143,8 +143,7 @@ namespace VelroLor.Edm.Model.Config
         public string FullPathSqlPolicy { get; private set; }
         public string FullPathSqlCurrency { get; private set; }
         /// <summary>
-        /// FullPathSqlLocationSc and FullPathSqlPolicySc have no setter path shown that assigns
-        /// them.
+        /// Nothing assigns FullPathSqlLocationSc or FullPathSqlPolicySc, so both stay null.
         /// </summary>
         public string FullPathSqlLocationSc { get; private set; }
         public string FullPathSqlPolicySc { get; private set; }

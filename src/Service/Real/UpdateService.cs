@@ -44,7 +44,7 @@ namespace VelroLor.Edm.Service.Real
                     }
                     else
                     {
-                        //Somehow the report address blew up, moving on
+                        //Somehow the update address blew up, moving on
                         return false;
                     }
 
